@@ -145,7 +145,7 @@ public class BuildManager : MonoBehaviour,IMsgReceiver, IMsgSender
 
     public void DestroyEnemyWithBomb(CellInfo cell)
     {
-        for (int i = 0; i < cell.enemyList.Count; i++)
+        for (int i = cell.enemyList.Count - 1; i >= 0; i--)
         {
             Combat combat = cell.enemyList[i].GetComponent<Combat>();
             combat.Die(gameObject);

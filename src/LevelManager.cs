@@ -325,7 +325,7 @@ public class LevelManager : MonoBehaviour, IMsgSender,IMsgReceiver
             enemyList.Add(enemy);
             int healthValue = XmlOperation.GetEnemyValueData(enemyType, Wave);
             EnemyControl ec = enemy.GetComponent<EnemyControl>();
-            ec.Reset(healthValue, saveEnemyData[i].buff, startPoint, endPoint);
+            ec.Reset(healthValue, saveEnemyData[i].buff, startPoint, endPoint, saveEnemyData[i].health);
             ecList.Add(ec);
         }
     }

@@ -37,6 +37,8 @@ public class MainMenuUI : MonoBehaviour,IMsgReceiver
         // 保持屏幕常亮
         Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
+        XmlOperation.StartLoad();
+
         LeaderBoardButton.onClick.AddListener(OnLeaderBoardClick);
         if (XmlOperation.IsUnAvert())
         {
@@ -59,7 +61,6 @@ public class MainMenuUI : MonoBehaviour,IMsgReceiver
         MusicImage.sprite = XmlOperation.IsUnMusic() ? musicDark : musicLight;
 
         PoolManager pool = PoolManager.Instance;
-        XmlOperation.StartLoad();
 
 
         if (XmlOperation.IsUnMusic())
