@@ -69,7 +69,7 @@ public class GameTests
         TestGame.Build(TowerType.Yellow, 0, 8);
         Assert.Null(TestGame.TowerAt(0, 8));
         Assert.True(TestGame.Playing("Error"));
-        Assert.Equal(1, BuildManager.instance.towerList.Count);
+        Assert.Single(BuildManager.instance.towerList);
     }
 
     [Fact]
