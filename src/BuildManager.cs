@@ -253,21 +253,6 @@ public class BuildManager : MonoBehaviour,IMsgReceiver, IMsgSender
     /// <param name="list">cellinfo list</param>
     private void GetTowerMerge(List<CellInfo> list)
     {
-        sameTowerList.AddRange(list);//record from current cell obstacle to (left,right,up,down)e sameTower Cells
-
-        float buff = 0;
-        for (int i = 0; i < list.Count; i++)
-        {
-            float currBuff = list[i].tower.GetComponent<TowerControl>().BuffPercent;
-            if (currBuff > buff)
-            {
-                buff = currBuff;
-            }
-        }
-        currBuffPercent = buff;
-
-        maxMergeCount = list.Count + 1;
-
         if (currTowerRank == 5)
         {
             //超过5级,不允许合成
@@ -277,6 +262,21 @@ public class BuildManager : MonoBehaviour,IMsgReceiver, IMsgSender
         }
         else
         {
+            sameTowerList.AddRange(list);//record from current cell obstacle to (left,right,up,down)e sameTower Cells
+
+            float buff = 0;
+            for (int i = 0; i < list.Count; i++)
+            {
+                float currBuff = list[i].tower.GetComponent<TowerControl>().BuffPercent;
+                if (currBuff > buff)
+                {
+                    buff = currBuff;
+                }
+            }
+            currBuffPercent = buff;
+
+            maxMergeCount = list.Count + 1;
+
             currTowerRank++;
             string towerName = currTowerType.ToString() + currTowerRank.ToString();
             List<CellInfo> newOpenList = new List<CellInfo>();

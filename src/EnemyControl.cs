@@ -219,7 +219,7 @@ public class EnemyControl : Pathfinding2D ,IMsgSender, IMsgReceiver
         path = null;
         
         isReached = false;
-        findding = false;
+        findding = true;
 
         FindPath(transform.position, endPoint.position);
     }

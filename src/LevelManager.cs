@@ -364,6 +364,7 @@ public class LevelManager : MonoBehaviour, IMsgSender,IMsgReceiver
         List<XmlEnemyData> saveEnemyList;
         List<EnemyType> createList;
         XmlOperation.LoadXML(out saveInfomation, out saveTowers, out saveEnemyList, out createList);
+        XmlOperation.RestoreXml();
 
         if (XmlOperation.IsFirstGame())
         {

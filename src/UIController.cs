@@ -175,7 +175,6 @@ public class UIController : MonoBehaviour, IMsgReceiver, IMsgSender {
         tween = PausePanel.transform.DOLocalMove(pausePanelOriPosition, 0.5f).SetUpdate(true).OnComplete(() =>
         {
             Time.timeScale = timeScale == -1 ? oriTimeScale : timeScale;
-            oriTimeScale = 1f;
             PausePanel.SetActive(false);
             tween = null;
         });
@@ -481,6 +480,8 @@ public class UIController : MonoBehaviour, IMsgReceiver, IMsgSender {
         WaveCountDownText.text = 30.ToString();
         WaveText.text = "0";
         HealthText.text = "20";
+        ScoreText.text = "0";
+        FastButton.gameObject.GetComponent<Image>().sprite = NormalSpeed;
 
         NextWaveButton.enabled = true;
         TowerInfomationBase.transform.parent.gameObject.SetActive(false);

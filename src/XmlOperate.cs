@@ -2,9 +2,9 @@
  * Keeps one save file, SaveData.xml, under Application.persistentDataPath, seeding it on first run
  * from the bundled copy in streaming assets and then reading or patching it with XmlDocument.
  * StartLoad must run first: ReadConfigTxt makes sure the file exists, then LoadXML parses it into
- * the cached settings flags and the saved-game lists and at once resets the saved-game parts of
- * the file. Callers take the saved game once through the out-parameter LoadXML, write it back
- * through SaveXml, and change single settings through the SaveSetting methods, which update both
+ * the cached settings flags and the saved-game lists, leaving the file as it is. Callers take the
+ * saved game once through the out-parameter LoadXML, clear it from the file with RestoreXml, write
+ * it back through SaveXml, and change single settings through the SaveSetting methods, which update both
  * the file and the cached flag. The class also holds per-colour tower tables and a per-enemy base
  * gold table that GetEnemyValueData scales by wave.
  */
@@ -240,13 +240,10 @@ public static class XmlOperation
                             {
                                 case "Wave":
                                     // Each value is copied into infomation and then reset in the
-                                    // document, to 0 for numbers and Null for the tower strings,
-                                    // so once the file is saved at the end the in-progress game is
-                                    // consumed and survives another load only if SaveXml writes it
-                                    // again.
+                                    // in-memory document, to 0 for numbers and Null for the tower
+                                    // strings; the document is not saved, so the file keeps the
+                                    // game until RestoreXml clears it.
                                     infomation.wave = int.Parse(element.FirstChild.Value);
-                                    // The reset changes only the in-memory document; it reaches
-                                    // disk at the single Save after the loop.
                                     element.FirstChild.Value = "0";
                                     break;
                                 case "WaveScore":
@@ -325,9 +322,6 @@ public static class XmlOperation
                     }
             }
         }
-        // The file is rewritten with the reset info values and emptied lists, while the five
-        // settings elements stay as they were read.
-        XMLDoc.Save(xmlOutFilePath);
     }
     #endregion
 
@@ -381,8 +375,8 @@ public static class XmlOperation
     public static void LoadXML(out XmlInfomation outInformation,out List<XmlTowerData> outTowerData, out List<XmlEnemyData> outEnemyData, out List<EnemyType> outCreateData)
     {
         // The three lists are null both before the first load and after an earlier call handed
-        // them out, so either case rereads the file; a second call with no SaveXml in between
-        // therefore gets 0 and Null values and empty lists.
+        // them out, so either case rereads the file; after RestoreXml with no SaveXml in between
+        // a second call therefore gets 0 and Null values and empty lists.
         if (enemyDataList == null || towerDataList == null || createEnemyDataList == null)
         {
             StartLoad();
@@ -455,7 +449,7 @@ public static class XmlOperation
                     case "Tower":
                         {
                             // Children are only appended and never cleared, so this expects the
-                            // Tower element to be empty, as LoadXML and RestoreXml leave it; names
+                            // Tower element to be empty, as RestoreXml leaves it; names
                             // follow position, such as Tower0 and Tower1, but LoadXML reads only
                             // the attributes.
                             for (int j = 0; j < towerData.Count; j++)
@@ -732,9 +726,8 @@ public static class XmlOperation
                                     case "WaveScore":
                                     case "WaveCountDown":
                                     case "Health":
-                                        // These are the same reset values LoadXML writes after
-                                        // reading, so a cleared save and a consumed save look the
-                                        // same on disk.
+                                        // These are the values of the bundled save, which
+                                        // holds no game.
                                         element.FirstChild.Value = "0"; break;
                                     case "StoreTower":
                                     case "SelectionTower": element.FirstChild.Value = "Null"; break;
@@ -879,7 +872,7 @@ public struct XmlInfomation
 {
     /// <summary>
     /// Value type holding one saved game's wave state; when no game is saved, the two strings hold
-    /// the text Null, as written by LoadXML and RestoreXml.
+    /// the text Null, as written by RestoreXml.
     /// </summary>
     public int wave;
     public float waveCountDown;

@@ -125,6 +125,7 @@ public static class Scenes
         ui.NextWaveButton = MakeButton("NextWaveButton", c);
         ui.TowerChangeButton = MakeButton("TowerChangeButton", c);
         ui.NormalSpeed = LoadSprite("NormalSpeed");
+        ui.FastButton.GetComponent<Image>().sprite = ui.NormalSpeed;
         ui.FastSpeed = LoadSprite("FastSpeed");
         ui.FastestSpeed = LoadSprite("FastestSpeed");
 

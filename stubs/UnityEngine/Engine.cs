@@ -136,8 +136,8 @@ namespace UnityEngine
                 }
             }
             coroutines.RemoveAll(co => co.done);
-            Physics.Step();
             ProcessDestroys();
+            Physics.Step();
             if (pendingScene >= 0)
             {
                 LoadScene();

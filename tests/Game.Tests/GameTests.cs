@@ -15,14 +15,16 @@ public class GameTests
         TestGame.EnterGame();
         Assert.Equal(0f, Time.timeScale);
         Assert.NotNull(GameObject.Find("Canvas/FirstGameCanves0(Clone)"));
-        TestGame.Run("click Canvas/FastButton", "click Canvas/PauseButton", "wait 1");
+        TestGame.Run("click Canvas/FastButton", "click Canvas/PauseButton", "click Canvas/NextWaveButton", "click Canvas/TowerChangeButton", "wait 1");
         Assert.Equal(0f, Time.timeScale);
         Assert.False(GameObject.Find("Canvas/PausePanel"));
+        Assert.Equal(TowerType.Null, BuildManager.instance.changeTowerType);
         Assert.NotNull(GameObject.Find("Canvas/FirstGameCanves1(Clone)"));
         TestGame.Run("tap 0 0", "wait 1", "tap 0 0", "wait 1");
         Assert.Equal(0f, Time.timeScale);
-        TestGame.Run("tap 0 0", "wait 0.1");
+        TestGame.Run("tap 0 0", "wait 1.1");
         Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(0, LevelManager.instance.Wave);
         Assert.False(XmlOperation.IsFirstGame());
         Assert.Contains("<FirstGame>False</FirstGame>", TestGame.Save);
     }
@@ -171,7 +173,10 @@ public class GameTests
     {
         TestGame.Start();
         TestGame.EnterGame();
+        Assert.Equal("NormalSpeed", TestGame.SpriteName("Canvas/FastButton"));
         TestGame.Run("click Canvas/FastButton");
+        Assert.Equal(2f, Time.timeScale);
+        TestGame.Run("click Canvas/PauseButton", "wait 0.6", "click Canvas/PausePanel/ContinueButton", "wait 0.6");
         Assert.Equal(2f, Time.timeScale);
         TestGame.Run("click Canvas/FastButton");
         Assert.Equal(3f, Time.timeScale);
@@ -186,22 +191,33 @@ public class GameTests
         TestGame.Start();
         TestGame.EnterGame();
         TestGame.Build(TowerType.Red, 4, 4);
-        TestGame.Run("click Canvas/PauseButton", "wait 0.6");
+        TestGame.Place("Yellow2@1,8");
+        LevelManager.instance.Health = 5;
+        TestGame.Run("click Canvas/NextWaveButton", "click Canvas/FastButton", "wait 3", "click Canvas/PauseButton", "wait 0.6");
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal(450f, GameObject.Find("Canvas/PausePanel").transform.localPosition.y);
         TestGame.Run("click Canvas/PausePanel/ContinueButton", "wait 0.6");
-        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(2f, Time.timeScale);
         Assert.False(GameObject.Find("Canvas/PausePanel"));
 
-        TestGame.Run("key Escape", "wait 0.6", "click Canvas/PausePanel/SoundButton");
+        TestGame.Run("wait 3", "key Escape", "wait 0.6", "click Canvas/PausePanel/SoundButton", "click Canvas/PausePanel/MusicButton", "click Canvas/PausePanel/ShakeButton");
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal("soundDark", TestGame.SpriteName("Canvas/PausePanel/SoundButton"));
         Assert.False(TestGame.Playing("TowerBuildSound"));
+        Assert.Equal("musicDark", TestGame.SpriteName("Canvas/PausePanel/MusicButton"));
+        Assert.Equal("shakeDark", TestGame.SpriteName("Canvas/PausePanel/ShakeButton"));
+        Assert.NotEqual("0", TestGame.Text("Canvas/ScoreText"));
+        Assert.NotEqual("30", TestGame.Text("Canvas/WaveCountDownText"));
         TestGame.Run("click Canvas/PausePanel/RestartButton", "wait 0.6");
         Assert.Equal(1f, Time.timeScale);
         Assert.Null(TestGame.TowerAt(4, 4));
+        Assert.Null(TestGame.TowerAt(1, 8));
+        Assert.Empty(LevelManager.instance.enemyList);
         Assert.Equal("20", TestGame.Text("Canvas/HealthText"));
         Assert.Equal("0", TestGame.Text("Canvas/WaveText"));
+        Assert.Equal("30", TestGame.Text("Canvas/WaveCountDownText"));
+        Assert.Equal("0", TestGame.Text("Canvas/ScoreText"));
+        Assert.Equal("NormalSpeed", TestGame.SpriteName("Canvas/FastButton"));
         Assert.Equal(0, LevelManager.instance.Wave);
         TestGame.Build(TowerType.Red, 5, 5);
         Assert.Equal("Red0", TestGame.TowerAt(5, 5).name);
@@ -214,16 +230,22 @@ public class GameTests
         TestGame.Start();
         TestGame.EnterGame();
         LevelManager.instance.Health = 1;
-        TestGame.StartWave(3);
+        TestGame.StartWave(3).GetComponent<Combat>().Die(BuildManager.instance.gameObject);
         TestGame.Run("click Canvas/FastButton", "click Canvas/FastButton", "wait 5");
         Assert.Equal(0f, Time.timeScale);
-        Assert.Equal("0", TestGame.Text("Canvas/GameOverWindow/Score"));
-        TestGame.Run("quit");
-        Assert.Contains("<Wave>0</Wave>", TestGame.Save);
+        Assert.Equal("3", TestGame.Text("Canvas/GameOverWindow/Score"));
         TestGame.Run("click Canvas/GameOverWindow/RestarButton", "wait 0.1");
         Assert.Equal(1f, Time.timeScale);
         Assert.False(GameObject.Find("Canvas/GameOverWindow"));
         Assert.Equal(20, LevelManager.instance.Health);
+        Assert.Equal("0", TestGame.Text("Canvas/ScoreText"));
+
+        LevelManager.instance.Health = 1;
+        TestGame.StartWave(3);
+        TestGame.Run("click Canvas/FastButton", "click Canvas/FastButton", "wait 5", "quit");
+        Assert.Contains("<Wave>0</Wave>", TestGame.Save);
+        TestGame.Run("click Canvas/GameOverWindow/MenuButton");
+        Assert.NotNull(GameObject.Find("Canvas/StartButton"));
     }
 
     [Fact]
@@ -233,11 +255,12 @@ public class GameTests
         TestGame.EnterGame();
         TestGame.Build(TowerType.Red, 4, 4);
         BuildManager.instance.currTowerType = TowerType.Blue;
-        TestGame.StartWave(1);
+        TestGame.StartWave(1).GetComponent<Combat>().TakeDamage(BuildManager.instance.gameObject, 50);
         TestGame.Run("wait 1", "click Canvas/PauseButton", "wait 0.6");
         int enemies = LevelManager.instance.enemyList.Count;
-        TestGame.Run("click Canvas/PausePanel/MenuButton", "wait 0.1");
+        TestGame.Run("click Canvas/PausePanel/MenuButton", "wait 0.1", "click Canvas/HelpButton", "click Canvas/BackButton");
         Assert.NotNull(GameObject.Find("Canvas/StartButton"));
+        Assert.Contains("<Wave>1</Wave>", TestGame.Save);
 
         TestGame.Run("click Canvas/StartButton", "wait 1");
         Assert.Equal(0f, Time.timeScale);
@@ -248,18 +271,7 @@ public class GameTests
         Assert.Equal(TowerType.Blue, BuildManager.instance.currTowerType);
         Assert.Equal("Red0", TestGame.TowerAt(4, 4).name);
         Assert.Equal(enemies + 1, LevelManager.instance.enemyList.Count);
-    }
-
-    [Fact]
-    public void G14_ARestoredEnemyKeepsItsSavedHealth()
-    {
-        TestGame.Start();
-        XmlInfomation info = new XmlInfomation(1, 20, 0, 20, "Null", "Red");
-        XmlOperation.SaveXml(info, new System.Collections.Generic.List<XmlTowerData>(), new System.Collections.Generic.List<XmlEnemyData> { new XmlEnemyData("Normal", 0f, 56.25f, 50, 1) });
-        Engine.Reset();
-        Program.Boot();
-        TestGame.Run("click Canvas/StartButton", "wait 1", "click Canvas/RestartWindow/Continue");
-        Assert.Equal(50, LevelManager.instance.enemyList[0].GetComponent<Combat>().Health);
+        Assert.Contains(LevelManager.instance.enemyList, e => e.GetComponent<Combat>().Health == 60);
     }
 
     [Fact]
@@ -284,5 +296,7 @@ public class GameTests
         Assert.Equal(0, LevelManager.instance.Wave);
         Assert.Null(TestGame.TowerAt(4, 4));
         Assert.Empty(LevelManager.instance.enemyList);
+        TestGame.Run("quit");
+        Assert.Contains("<Wave>0</Wave>", TestGame.Save);
     }
 }

@@ -15,18 +15,6 @@ public class MenuTests
         Assert.Equal("soundLight", TestGame.SpriteName("Canvas/VosieButton"));
         Assert.Equal("shakeLight", TestGame.SpriteName("Canvas/ShakeButton"));
         Assert.True(TestGame.Playing("BGM"));
-        TestGame.Run("key Escape");
-        Assert.NotNull(GameObject.Find("Canvas/StartButton"));
-    }
-
-    [Fact]
-    public void M1_MenuIconsFollowTheSaveWithMusicOff()
-    {
-        TestGame.Start(false, "UnMusic", "UnShake");
-        Assert.Equal("musicDark", TestGame.SpriteName("Canvas/MusicButton"));
-        Assert.Equal("soundLight", TestGame.SpriteName("Canvas/VosieButton"));
-        Assert.Equal("shakeDark", TestGame.SpriteName("Canvas/ShakeButton"));
-        Assert.False(TestGame.Playing("BGM"));
     }
 
     [Fact]
@@ -45,6 +33,7 @@ public class MenuTests
         Assert.Equal("musicDark", TestGame.SpriteName("Canvas/MusicButton"));
         Assert.Equal("soundDark", TestGame.SpriteName("Canvas/VosieButton"));
         Assert.Equal("shakeDark", TestGame.SpriteName("Canvas/ShakeButton"));
+        Assert.False(TestGame.Playing("BGM"));
         TestGame.Run("click Canvas/MusicButton");
         Assert.True(TestGame.Playing("BGM"));
 

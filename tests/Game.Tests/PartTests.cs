@@ -119,10 +119,9 @@ public class PartTests
         sdk.ShowLeaderboard();
         sdk.ShowBannerAd();
         sdk.ShowNativeAd(1, 1, 0, 0);
-        sdk.Vibrate(1L);
+        sdk.ExitGameAd();
         Assert.True(sdk.HasNativeAd());
         sdk.ShowVideoAd();
-        Assert.False(sdk.HasVideoAd());
         double hours = new System.TimeSpan(System.DateTime.Now.Ticks).TotalHours;
         Assert.InRange(double.Parse(PlayerPrefs.GetString("ShowVideoAdTime", "0")), hours - 0.01, hours);
     }

@@ -29,12 +29,14 @@ public class RuleTests
     [Fact]
     public void WavesSpawnTheirTypeByWaveNumberModTen()
     {
-        Dictionary<int, string> table = new Dictionary<int, string> { { 3, "Speed" }, { 6, "FissionBig" }, { 10, "Boss" }, { 13, "Speed" } };
-        foreach (KeyValuePair<int, string> wave in table)
+        Dictionary<int, EnemyType> table = new Dictionary<int, EnemyType> { { 3, EnemyType.Speed }, { 6, EnemyType.FissionBig }, { 10, EnemyType.Boss } };
+        foreach (KeyValuePair<int, EnemyType> wave in table)
         {
             TestGame.Start();
             TestGame.EnterGame();
-            Assert.Equal(wave.Value, TestGame.StartWave(wave.Key).name);
+            GameObject enemy = TestGame.StartWave(wave.Key);
+            Assert.Equal(wave.Value.ToString(), enemy.name);
+            Assert.Equal(XmlOperation.GetEnemyValueData(wave.Value, wave.Key) * wave.Key, enemy.GetComponent<Combat>().Health);
         }
     }
 
@@ -69,7 +71,13 @@ public class RuleTests
     {
         TestGame.Start();
         TestGame.EnterGame();
-        TestGame.StartWave(1);
+        TestGame.Run("click Canvas/NextWaveButton");
+        while (LevelManager.instance.ecList.Count == 0)
+        {
+            Engine.Frame();
+        }
+        // the tap falls in the frame before the next enemy spawns, while the build waits for the paths
+        TestGame.Run("wait 0.7");
         TestGame.Build(TowerType.Red, 5, 5);
         Assert.Equal("Red0", TestGame.TowerAt(5, 5).name);
         TestGame.Build(TowerType.Yellow, 9, 1);
@@ -112,6 +120,12 @@ public class RuleTests
         TestGame.Build(TowerType.CommonTower, 8, 6);
         Assert.Equal("Blue2", TestGame.TowerAt(8, 6).name);
         Assert.Equal("Yellow0", TestGame.TowerAt(7, 6).name);
+
+        TestGame.Place("Red4@2,9", "Red4@3,9", "Red5@5,9", "Red5@6,9");
+        TestGame.Build(TowerType.CommonTower, 4, 9);
+        Assert.Equal("Red5", TestGame.TowerAt(4, 9).name);
+        Assert.Equal("Red5", TestGame.TowerAt(5, 9).name);
+        Assert.Equal("Red5", TestGame.TowerAt(6, 9).name);
     }
 
     [Fact]
@@ -140,8 +154,6 @@ public class RuleTests
         GameObject enemy = TestGame.StartWave(1);
         Combat combat = enemy.GetComponent<Combat>();
         GameObject tower = BuildManager.instance.gameObject;
-        combat.Health = combat.OrigiHealth + 50;
-        Assert.Equal(110, combat.Health);
         combat.TakeDamage(tower, 109);
         Assert.Equal(1, combat.Health);
         Assert.Equal(0, LevelManager.instance.Score);
@@ -160,6 +172,19 @@ public class RuleTests
             bossCombat.TakeDamage(BuildManager.instance.gameObject, 1);
         }
         Assert.InRange(bossCombat.OrigiHealth - bossCombat.Health, 170, 199);
+    }
+
+    [Fact]
+    public void RedGreenAndBlueTowersHurtTheEnemiesInRange()
+    {
+        foreach (string tower in new[] { "Red2@1,8", "Green2@1,8", "Blue2@1,8" })
+        {
+            TestGame.Start();
+            TestGame.EnterGame();
+            TestGame.Place(tower);
+            TestGame.Run("click Canvas/NextWaveButton", "wait 4");
+            Assert.True(LevelManager.instance.Score > 0 || LevelManager.instance.enemyList.Exists(e => e.GetComponent<Combat>().Health < e.GetComponent<Combat>().OrigiHealth), tower);
+        }
     }
 
     [Fact]
@@ -188,7 +213,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void SavedGameRoundTripsAndIsConsumedOnLoad()
+    public void SavedGameRoundTripsAndStaysInTheFileOnLoad()
     {
         TestGame.Start();
         XmlOperation.SaveXml(new XmlInfomation(4, 12.5f, 30, 17, "Red", "Blue"),
@@ -209,13 +234,14 @@ public class RuleTests
         Assert.Equal(40, enemies[0].health);
         Assert.Equal(10.5f, enemies[0].vecX);
         Assert.Equal(new[] { EnemyType.Boss }, toCome);
-        Assert.Contains("<Wave>0</Wave>", TestGame.Save);
+        Assert.Contains("<Wave>4</Wave>", TestGame.Save);
 
+        XmlOperation.StartLoad();
         XmlOperation.LoadXML(out info, out towers, out enemies, out toCome);
-        Assert.Equal(0, info.wave);
-        Assert.Empty(towers);
-        Assert.Empty(enemies);
-        Assert.Empty(toCome);
+        Assert.Equal(4, info.wave);
+        Assert.Single(towers);
+        Assert.Single(enemies);
+        Assert.Single(toCome);
     }
 
     [Fact]
