@@ -3,10 +3,10 @@
  * from the bundled copy in streaming assets and then reading or patching it with XmlDocument.
  * StartLoad must run first: ReadConfigTxt makes sure the file exists, then LoadXML parses it into
  * the cached settings flags and the saved-game lists, leaving the file as it is. Callers take the
- * saved game once through the out-parameter LoadXML, clear it from the file with RestoreXml, write
- * it back through SaveXml, and change single settings through the SaveSetting methods, which update both
- * the file and the cached flag. The class also holds per-colour tower tables and a per-enemy base
- * gold table that GetEnemyValueData scales by wave.
+ * saved game once through the out-parameter LoadXML, clear it from the file with RestoreXml,
+ * write it back through SaveXml, and change single settings through the SaveSetting methods,
+ * which update both the file and the cached flag. The class also holds per-colour tower tables
+ * and a per-enemy base gold table that GetEnemyValueData scales by wave.
  */
 using UnityEngine;
 using System;
