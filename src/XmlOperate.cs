@@ -239,32 +239,22 @@ public static class XmlOperation
                             switch (element.Name)
                             {
                                 case "Wave":
-                                    // Each value is copied into infomation and then reset in the
-                                    // in-memory document, to 0 for numbers and Null for the tower
-                                    // strings; the document is not saved, so the file keeps the
-                                    // game until RestoreXml clears it.
                                     infomation.wave = int.Parse(element.FirstChild.Value);
-                                    element.FirstChild.Value = "0";
                                     break;
                                 case "WaveScore":
                                     infomation.waveScore = int.Parse(element.FirstChild.Value);
-                                    element.FirstChild.Value = "0";
                                     break;
                                 case "WaveCountDown":
                                     infomation.waveCountDown = float.Parse(element.FirstChild.Value);
-                                    element.FirstChild.Value = "0";
                                     break;
                                 case "Health":
                                     infomation.health = int.Parse(element.FirstChild.Value);
-                                    element.FirstChild.Value = "0";
                                     break;
                                 case "StoreTower":
                                     infomation.storeTower = element.FirstChild.Value;
-                                    element.FirstChild.Value = "Null";
                                     break;
                                 case "SelectionTower":
                                     infomation.selectionTower = element.FirstChild.Value;
-                                    element.FirstChild.Value = "Null";
                                     break;
                             }
                         }
@@ -283,10 +273,6 @@ public static class XmlOperation
                             XmlTowerData data = new XmlTowerData(name, pos, buff);
                             towerDataList.Add(data);
                         }
-                        // XmlElement.RemoveAll clears the Tower element's children and attributes
-                        // alike, leaving the empty container that SaveXml appends fresh children
-                        // to.
-                        nodeElement.RemoveAll();
                         break;
                     }
                 case "Enemy":
@@ -304,7 +290,6 @@ public static class XmlOperation
                             XmlEnemyData data = new XmlEnemyData(name, vecX, vecY, health, buff);
                             enemyDataList.Add(data);
                         }
-                        nodeElement.RemoveAll();
                         break;
                     }
                 case "CreateEnemy":
@@ -317,7 +302,6 @@ public static class XmlOperation
                             EnemyType type = (EnemyType)Enum.Parse(typeof(EnemyType), listNode[j].Attributes.GetNamedItem("Name").Value);
                             createEnemyDataList.Add(type);
                         }
-                        nodeElement.RemoveAll();
                         break;
                     }
             }
