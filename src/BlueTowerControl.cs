@@ -125,7 +125,7 @@ public class BlueTowerControl : TowerControl, IMsgReceiver
             {
                 if (!enemys[i].activeInHierarchy)
                 {
-                    enemys.RemoveAt(i);
+                    enemys.RemoveAt(i--);
                 }
                 else
                 {

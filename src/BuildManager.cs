@@ -547,6 +547,11 @@ public class BuildManager : MonoBehaviour,IMsgReceiver, IMsgSender
             }
             else if (i ++ > 100)
             {
+                Pathfinder2D.Instance.DynamicFindClosestNodes(currCell.x, currCell.y, true);
+                for (int j = 0; j < sameTowerList.Count; j++)
+                {
+                    Pathfinder2D.Instance.DynamicFindClosestNodes(sameTowerList[j].x, sameTowerList[j].y, false);
+                }
                 currTowerRank = 0;
                 currBuffPercent = 0;
                 maxMergeCount = 0;

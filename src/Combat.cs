@@ -388,6 +388,7 @@ public class Combat : MonoBehaviour
 
         SlowlyDebuffList.Clear();
         currSlowlyLevel = 1f;
+        base.SendMessage("SetMoveSpeed", 1f);
     }
     #endregion
     #region Debuff状态判断

@@ -49,7 +49,7 @@ public class GreenTowerControl : TowerControl
             {
                 if (!enemys[i].activeInHierarchy)
                 {
-                    enemys.RemoveAt(i);
+                    enemys.RemoveAt(i--);
                 }
                 else
                 {

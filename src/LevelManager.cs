@@ -164,7 +164,8 @@ public class LevelManager : MonoBehaviour, IMsgSender,IMsgReceiver
 
     private IEnumerator NextWave()
     {
-        createEnemyList = GetEnemyListWithWave(Wave);
+        List<EnemyType> list = GetEnemyListWithWave(Wave);
+        createEnemyList = list;
         List<EnemyType> copy = new List<EnemyType>(createEnemyList);
 
         AudioController.Instance.SoundPlay(AudioName.RoundStartSound, ignoreStop : true);
@@ -185,7 +186,7 @@ public class LevelManager : MonoBehaviour, IMsgSender,IMsgReceiver
             ec.Reset(healthValue,Wave, startPoint, endPoint);
             ecList.Add(ec);
 
-            createEnemyList.Remove(copy[i]);
+            list.Remove(copy[i]);
 
             if (i < copy.Count - 1 && copy[i + 1] == EnemyType.Speed)
             {
@@ -220,7 +221,7 @@ public class LevelManager : MonoBehaviour, IMsgSender,IMsgReceiver
             ec.Reset(healthValue,Wave, startPoint, endPoint);
             ecList.Add(ec);
 
-            createEnemyList.Remove(copy[i]);
+            list.Remove(copy[i]);
 
             if (i < copy.Count - 1 && copy[i + 1] == EnemyType.Speed)
             {
@@ -471,7 +472,7 @@ public class LevelManager : MonoBehaviour, IMsgSender,IMsgReceiver
 
     private void ResetChessboard()
     {
-        StartCoroutine(NextWave(saveCreateData));
+        StartCoroutine("NextWave", saveCreateData);
 
         
 

@@ -91,7 +91,7 @@ public class MainMenuUI : MonoBehaviour,IMsgReceiver
     private void OnStartClick()
     {
         SceneManager.LoadScene(1);
-        if (!XmlOperation.IsUnShake())
+        if (!XmlOperation.IsUnAvert())
         {
             SDKInterface.Instance().HideNativeAd();
         }

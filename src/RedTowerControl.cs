@@ -25,7 +25,7 @@ public class RedTowerControl : TowerControl
             {
                 if (enemys[i] == null || !enemys[i].activeInHierarchy)
                 {
-                    enemys.RemoveAt(i);
+                    enemys.RemoveAt(i--);
                 }
                 else
                 {

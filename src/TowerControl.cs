@@ -101,7 +101,7 @@ public class TowerControl : MonoBehaviour , IMsgReceiver, IMsgSender
             {
                 if (enemys[i] == null || !enemys[i].activeInHierarchy)
                 {
-                    enemys.RemoveAt(i);
+                    enemys.RemoveAt(i--);
                 }
                 else
                 {

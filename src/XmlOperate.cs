@@ -432,10 +432,10 @@ public static class XmlOperation
                         }
                     case "Tower":
                         {
-                            // Children are only appended and never cleared, so this expects the
-                            // Tower element to be empty, as RestoreXml leaves it; names
-                            // follow position, such as Tower0 and Tower1, but LoadXML reads only
-                            // the attributes.
+                            // The old children are removed first, so the file holds only the
+                            // towers of this save; names follow position, such as Tower0 and
+                            // Tower1, but LoadXML reads only the attributes.
+                            nodeElement.RemoveAll();
                             for (int j = 0; j < towerData.Count; j++)
                             {
                                 XmlElement element = XMLDoc.CreateElement("Tower" + j);
@@ -454,8 +454,9 @@ public static class XmlOperation
                         }
                     case "Enemy":
                         {
-                            // The same append-only rule applies to Enemy; the five attributes
-                            // carry the names LoadXML looks up.
+                            // Enemy is replaced the same way; the five attributes carry the
+                            // names LoadXML looks up.
+                            nodeElement.RemoveAll();
                             for (int j = 0; j < enemyData.Count; j++)
                             {
                                 XmlElement element = XMLDoc.CreateElement("Enemy" + j);
@@ -484,6 +485,7 @@ public static class XmlOperation
                             // are stored by member name so Enum.Parse can read them back.
                             if (createEnemy != null)
                             {
+                                nodeElement.RemoveAll();
                                 for (int j = 0; j < createEnemy.Count; j++)
                                 {
                                     XmlElement element = XMLDoc.CreateElement("CreateEnemy" + j);
@@ -722,8 +724,7 @@ public static class XmlOperation
                     case "Tower":
                     case "Enemy":
                     case "CreateEnemy":
-                            // RemoveAll empties each list element, giving SaveXml the empty
-                            // containers it appends to.
+                            // RemoveAll empties each list element.
                             nodeElement.RemoveAll(); break;                            
                 }
             }

@@ -224,9 +224,10 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine, null);
 
-        public Coroutine StartCoroutine(string methodName)
+        public Coroutine StartCoroutine(string methodName, object value = null)
         {
-            IEnumerator routine = Engine.Method(GetType(), methodName, 0, 0)?.Invoke(this, null) as IEnumerator;
+            int args = value == null ? 0 : 1;
+            IEnumerator routine = Engine.Method(GetType(), methodName, args, args)?.Invoke(this, value == null ? null : new[] { value }) as IEnumerator;
             if (routine == null)
             {
                 Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");

@@ -166,6 +166,23 @@ public class GameTests
         TestGame.Run("click Canvas/NextWaveButton", "wait 9");
         Assert.True(int.Parse(TestGame.Text("Canvas/ScoreText")) >= 3);
         Assert.Equal(int.Parse(TestGame.Text("Canvas/ScoreText")), LevelManager.instance.Score);
+
+        // with the first enemy in range gone, the tower shoots the next one, not the one after it
+        TestGame.Start();
+        TestGame.EnterGame();
+        TestGame.StartWave(1);
+        while (LevelManager.instance.enemyList.Count < 3)
+        {
+            Engine.Frame();
+        }
+        Combat[] enemies = LevelManager.instance.enemyList.ConvertAll(e => e.GetComponent<Combat>()).ToArray();
+        TestGame.Place("Yellow0@1,8");
+        TestGame.Run("wait 0.1");
+        enemies[0].Die(BuildManager.instance.gameObject);
+        TestGame.TowerAt(1, 8).GetComponent<Combat>().CurrAttackDeltaTime = 1f;
+        TestGame.Run("wait 0.3");
+        Assert.True(enemies[1].Health < enemies[1].OrigiHealth);
+        Assert.Equal(enemies[2].OrigiHealth, enemies[2].Health);
     }
 
     [Fact]
@@ -272,6 +289,10 @@ public class GameTests
         Assert.Equal("Red0", TestGame.TowerAt(4, 4).name);
         Assert.Equal(enemies + 1, LevelManager.instance.enemyList.Count);
         Assert.Contains(LevelManager.instance.enemyList, e => e.GetComponent<Combat>().Health == 60);
+
+        // a restart stops the rest of the resumed wave
+        TestGame.Run("click Canvas/PauseButton", "wait 0.6", "click Canvas/PausePanel/RestartButton", "wait 2");
+        Assert.Empty(LevelManager.instance.enemyList);
     }
 
     [Fact]

@@ -87,6 +87,22 @@ public class RuleTests
         TestGame.Run("click Canvas/FastButton", "click Canvas/FastButton", "wait 8");
         Assert.True(LevelManager.instance.enemyList.Count < 10);
         Assert.Equal(10 - LevelManager.instance.enemyList.Count, 20 - LevelManager.instance.Health + LevelManager.instance.Score);
+
+        // an enemy that splits while the build waits leaves the paths unreported: the build gives up and frees its cell
+        TestGame.Start();
+        TestGame.EnterGame();
+        GameObject big = TestGame.StartWave(6);
+        for (int y = 0; y < 10; y++)
+        {
+            Pathfinder2D.Instance.DynamicFindClosestNodes(5, y, y == 2 || y == 7);
+        }
+        BuildManager.instance.currTowerType = TowerType.Yellow;
+        TestGame.Run("tap " + TestGame.At(5, 2));
+        big.GetComponent<Combat>().Die(BuildManager.instance.gameObject);
+        TestGame.Run("wait 4");
+        Assert.Null(TestGame.TowerAt(5, 2));
+        Pathfinder2D.Instance.DynamicFindClosestNodes(5, 7, false);
+        Assert.NotEmpty(Pathfinder2D.Instance.FindPath(new Vector3(0f, 56.25f, 0f), new Vector3(56.25f, 0f, 0f)));
     }
 
     [Fact]
@@ -216,10 +232,13 @@ public class RuleTests
     public void SavedGameRoundTripsAndStaysInTheFileOnLoad()
     {
         TestGame.Start();
-        XmlOperation.SaveXml(new XmlInfomation(4, 12.5f, 30, 17, "Red", "Blue"),
-            new List<XmlTowerData> { new XmlTowerData("Red2", 45, 0.1f) },
-            new List<XmlEnemyData> { new XmlEnemyData("Speed", 10.5f, 56.25f, 40, 4) },
-            new List<EnemyType> { EnemyType.Boss });
+        for (int i = 0; i < 2; i++)
+        {
+            XmlOperation.SaveXml(new XmlInfomation(4, 12.5f, 30, 17, "Red", "Blue"),
+                new List<XmlTowerData> { new XmlTowerData("Red2", 45, 0.1f) },
+                new List<XmlEnemyData> { new XmlEnemyData("Speed", 10.5f, 56.25f, 40, 4) },
+                new List<EnemyType> { EnemyType.Boss });
+        }
         XmlOperation.StartLoad();
         XmlInfomation info;
         List<XmlTowerData> towers;
