@@ -305,7 +305,7 @@ public class Combat : MonoBehaviour
         {
             if (effectList != null)
             {
-                base.SendMessage("ProcessNewEffect", effectList);
+                SendMessage("ProcessNewEffect", effectList);
             }
         }
     }
@@ -377,7 +377,7 @@ public class Combat : MonoBehaviour
         SlowlyDebuffList.RemoveAll(p => p.caster == caster);
         if(SlowlyDebuffList.Count == 0)
         {
-            base.SendMessage("SetMoveSpeed", 1f);
+            SendMessage("SetMoveSpeed", 1f);
         }
     }
 
@@ -388,7 +388,7 @@ public class Combat : MonoBehaviour
 
         SlowlyDebuffList.Clear();
         currSlowlyLevel = 1f;
-        base.SendMessage("SetMoveSpeed", 1f);
+        SendMessage("SetMoveSpeed", 1f);
     }
     #endregion
     #region Debuff状态判断
@@ -427,7 +427,7 @@ public class Combat : MonoBehaviour
                 if (value != currSlowlyLevel)
                 {
                     currSlowlyLevel = value;
-                    base.SendMessage("SetMoveSpeed", value);
+                    SendMessage("SetMoveSpeed", value);
                 }
             }
             else

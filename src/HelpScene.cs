@@ -8,7 +8,6 @@ using UnityEngine.SceneManagement;
 public class HelpScene : MonoBehaviour
 {
     public Button backButton;
-    static UnityEngine.Events.UnityAction bc;
     // Use this for initialization
     void Start()
     {
