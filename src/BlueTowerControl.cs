@@ -196,8 +196,8 @@ public class BlueTowerControl : TowerControl, IMsgReceiver
     protected override void ReceiveMsg()
     {
         base.ReceiveMsg();        
-        QMsgDispatcher.RegisterGlobalMsg(this, MsgName.EnemyDead, new QMsgDispatcher.VoidDelegate.WithParams(OnEnemyDeadOrReached));
-        QMsgDispatcher.RegisterGlobalMsg(this, MsgName.EnemyReached, new QMsgDispatcher.VoidDelegate.WithParams(OnEnemyDeadOrReached));
+        QMsgDispatcher.RegisterGlobalMsg(this, MsgName.EnemyDead, OnEnemyDeadOrReached);
+        QMsgDispatcher.RegisterGlobalMsg(this, MsgName.EnemyReached, OnEnemyDeadOrReached);
     }
 
     protected override void UnReceiveMsg()

@@ -352,8 +352,8 @@ public class EnemyControl : Pathfinding2D ,IMsgSender, IMsgReceiver
     #region  监听注册销毁部分
     protected virtual void RegisterMsg()
     {
-        QMsgDispatcher.RegisterGlobalMsg(this, MsgName.ReScan, new QMsgDispatcher.VoidDelegate.WithParams(OnReScan));
-        QMsgDispatcher.RegisterGlobalMsg(this, MsgName.UpdatePath, new QMsgDispatcher.VoidDelegate.WithParams(OnUpdatePath));
+        QMsgDispatcher.RegisterGlobalMsg(this, MsgName.ReScan, OnReScan);
+        QMsgDispatcher.RegisterGlobalMsg(this, MsgName.UpdatePath, OnUpdatePath);
     }
 
     protected virtual void UnRegisterMsg()
