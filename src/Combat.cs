@@ -131,8 +131,7 @@ public class Combat : MonoBehaviour
     private void Start()
     {
         CurrAttackDeltaTime = attackSpeed;
-        GameObject HPOBar = GameObject.FindGameObjectWithTag("MainCamera");
-        cam = HPOBar.GetComponent<Camera>();
+        cam = GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Camera>();
         agent = gameObject.GetComponent<UnityEngine.AI.NavMeshAgent>();
     }
 
@@ -215,9 +214,7 @@ public class Combat : MonoBehaviour
             Combat tc = TargetCombat;
             if (tc != null)
             {
-                int finalDamage = attackMax;
-
-                tc.TakeDamage(gameObject, finalDamage, effectList);
+                tc.TakeDamage(gameObject, attackMax, effectList);
             }
 
             if (afterHitCallBack != null)

@@ -196,9 +196,7 @@ public class PoolManager : MonoBehaviour
     /// </summary>
     public GameObject GetEnemy(EnemyType type, bool active = true)
     {
-        GameObject enemy = null;
-
-        enemy = GetNewEnemy(type);   //根据enemy种类生成或获取一个新的enemy
+        GameObject enemy = GetNewEnemy(type);   //根据enemy种类生成或获取一个新的enemy
 
         enemy.SetActive(active);     //是否激活
         enemy.transform.parent = null;
@@ -228,9 +226,7 @@ public class PoolManager : MonoBehaviour
         int rank = int.Parse(towerName.Remove(0, towerName.Length - 1)); //获取towerName最后一位
         string typeString = towerName.Remove(towerName.Length - 1);  //获取towerName 去掉最后一位之后的string;
         TowerType type = (TowerType)(System.Enum.Parse(typeof(TowerType), typeString));
-        GameObject tower = null;
-
-        tower = GetNewTower(type, rank);   //根据tower种类生成或获取一个新的tower
+        GameObject tower = GetNewTower(type, rank);   //根据tower种类生成或获取一个新的tower
 
         tower.SetActive(active);     //是否激活
 
@@ -245,9 +241,7 @@ public class PoolManager : MonoBehaviour
     /// </summary>
     public GameObject GetTower(TowerType type, int rank, bool active = true)
     {
-        GameObject tower = null;
-
-        tower = GetNewTower(type, rank);   //根据tower种类生成或获取一个新的tower
+        GameObject tower = GetNewTower(type, rank);   //根据tower种类生成或获取一个新的tower
 
         tower.SetActive(active);     //是否激活
 
@@ -543,8 +537,7 @@ public class PoolManager : MonoBehaviour
 
     private GameObject GetNewSynth()
     {
-        GameObject SynthObject = null;
-        SynthObject = GameObject.Instantiate(SynthPrefab, pool);
+        GameObject SynthObject = GameObject.Instantiate(SynthPrefab, pool);
         SynthObject.transform.localPosition = Vector3.zero;
         SynthObject.transform.localScale = Vector3.one;
         SynthObject.name = SynthObject.name.Replace("(Clone)", string.Empty);
@@ -554,8 +547,7 @@ public class PoolManager : MonoBehaviour
 
     private GameObject GetNewRange()
     {
-        GameObject RangeObject = null;
-        RangeObject = GameObject.Instantiate(RangePrefab, pool);
+        GameObject RangeObject = GameObject.Instantiate(RangePrefab, pool);
         RangeObject.transform.localPosition = Vector3.zero;
         RangeObject.transform.localScale = Vector3.one;
         RangeObject.name = RangeObject.name.Replace("(Clone)", string.Empty);

@@ -49,8 +49,7 @@ public class TowerControl : MonoBehaviour , IMsgReceiver, IMsgSender
             combat.AddDeadCallBack(DeadCb);
             thisCollider = GetComponent<SphereCollider>();
             thisCollider.radius = attackRange;
-            GameObject gameLevelControl = GameObject.Find("LevelManager");
-            levelManager = gameLevelControl.GetComponent<LevelManager>();
+            levelManager = GameObject.Find("LevelManager").GetComponent<LevelManager>();
             gridBullet = GameObject.Find("Grid/Bullet").transform;
             firePosition = transform.Find("Head/FirePosition");
             head = transform.Find("Head");

@@ -242,7 +242,7 @@ public class UIController : MonoBehaviour, IMsgReceiver, IMsgSender {
                 {
                     TowerDamageText.text = levelDamage.ToString();
                     TowerAttackRangeText.text = levelAttackRange.ToString();
-                    TowerRankText.text = (rank).ToString();
+                    TowerRankText.text = rank;
                     TowerNameImage.sprite = RedTowerName;
                     break;
                 }
@@ -250,7 +250,7 @@ public class UIController : MonoBehaviour, IMsgReceiver, IMsgSender {
                 {
                     TowerDamageText.text = levelDamage.ToString();
                     TowerAttackRangeText.text = levelAttackRange.ToString();
-                    TowerRankText.text = (rank).ToString();
+                    TowerRankText.text = rank;
                     TowerNameImage.sprite = YellowTowerName;
                     break;
                 }
@@ -258,7 +258,7 @@ public class UIController : MonoBehaviour, IMsgReceiver, IMsgSender {
                 {
                     TowerDamageText.text = levelDamage.ToString();
                     TowerAttackRangeText.text = levelAttackRange.ToString();
-                    TowerRankText.text = (rank).ToString();
+                    TowerRankText.text = rank;
                     TowerNameImage.sprite = BlueTowerName;
                     break;
                 }
@@ -266,7 +266,7 @@ public class UIController : MonoBehaviour, IMsgReceiver, IMsgSender {
                 {
                     TowerDamageText.text = levelDamage.ToString();
                     TowerAttackRangeText.text = levelAttackRange.ToString();
-                    TowerRankText.text = (rank).ToString();
+                    TowerRankText.text = rank;
                     TowerNameImage.sprite = GreenTowerName;
                     break;
                 }
@@ -323,20 +323,17 @@ public class UIController : MonoBehaviour, IMsgReceiver, IMsgSender {
 
     void OnUpdateScore(object[] paramList)
     {
-        string text = ((int)paramList[0]).ToString();
-        ScoreText.text = text;
+        ScoreText.text = ((int)paramList[0]).ToString();
     }
 
     void OnUpdateHealth(object[] paramList)
     {
-        int text = (int)paramList[0];
-        HealthText.text = text.ToString();
+        HealthText.text = ((int)paramList[0]).ToString();
     }
 
     void OnWave(object[] paramList)
     {
-        string text = ((int)paramList[0]).ToString();
-        WaveText.text = text;
+        WaveText.text = ((int)paramList[0]).ToString();
     }
 
     void OnTowerNext(object[] paramList)

@@ -134,8 +134,7 @@ public static class XmlOperation
             if (Application.platform == RuntimePlatform.Android)
             {
                 WWW www = new WWW(xmlInFilePath);
-                float waitTime = 0;
-                waitTime = Time.realtimeSinceStartup;
+                float waitTime = Time.realtimeSinceStartup;
                 // This loop blocks the calling thread, polling isDone until the request finishes
                 // or more than inveral (3) seconds of real time have passed since it began.
                 while (!www.isDone)
