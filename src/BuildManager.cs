@@ -65,9 +65,9 @@ public class BuildManager : MonoBehaviour,IMsgReceiver, IMsgSender
     private GameObject AttackRangeSprite;
 
     /// <summary>
-    /// The enemy count in the building cell's child
+    /// The enemies that have found a path since the building cell was blocked
     /// </summary>
-    private int enemyCountA;
+    private int pathFoundEnemyCount;
     private void Awake()
     {
         instance = this;
@@ -99,7 +99,7 @@ public class BuildManager : MonoBehaviour,IMsgReceiver, IMsgSender
         {
             return;
         }
-        enemyCountA = 0;
+        pathFoundEnemyCount = 0;
         currBuffPercent = 0;
         maxMergeCount = 0;
         List<CellInfo> tempSameOpenList = new List<CellInfo>();
@@ -194,7 +194,7 @@ public class BuildManager : MonoBehaviour,IMsgReceiver, IMsgSender
         currTowerRank = 0;
         currBuffPercent = 0;
         maxMergeCount = 0;
-        enemyCountA = 0;
+        pathFoundEnemyCount = 0;
         Pathfinder2D.Instance.DynamicRedoMapEdit();
         for (int i = 0; i < towerList.Count; i++)
         {
@@ -383,7 +383,7 @@ public class BuildManager : MonoBehaviour,IMsgReceiver, IMsgSender
             {
                 Debug.Log("超等级,取消合成");
                 sameTowerList.Clear();
-                enemyCountA = 0;
+                pathFoundEnemyCount = 0;
                 currBuffPercent = 0;
                 maxMergeCount = 0;
                 currTowerRank = 0;
@@ -454,7 +454,7 @@ public class BuildManager : MonoBehaviour,IMsgReceiver, IMsgSender
         if (currCell == null)
         {
             sameTowerList.Clear();
-            enemyCountA = 0;
+            pathFoundEnemyCount = 0;
             currBuffPercent = 0;
             maxMergeCount = 0;
             currTowerRank = 0;
@@ -521,7 +521,7 @@ public class BuildManager : MonoBehaviour,IMsgReceiver, IMsgSender
         }
 
         sameTowerList.Clear();
-        enemyCountA = 0;
+        pathFoundEnemyCount = 0;
         currBuffPercent = 0;
         maxMergeCount = 0;
         currTowerRank = 0;
@@ -539,7 +539,7 @@ public class BuildManager : MonoBehaviour,IMsgReceiver, IMsgSender
         while (true)
         {
             yield return null;
-            if (enemyCountA >= LevelManager.instance.ecList.Count)
+            if (pathFoundEnemyCount >= LevelManager.instance.ecList.Count)
             {
                 QMsgDispatcher.SendGlobalMsg(this, MsgName.UpdatePath);
                 CreateTower();
@@ -555,7 +555,7 @@ public class BuildManager : MonoBehaviour,IMsgReceiver, IMsgSender
                 currTowerRank = 0;
                 currBuffPercent = 0;
                 maxMergeCount = 0;
-                enemyCountA = 0;
+                pathFoundEnemyCount = 0;
                 sameTowerList.Clear();
                 break;
             }
@@ -577,7 +577,7 @@ public class BuildManager : MonoBehaviour,IMsgReceiver, IMsgSender
         currTowerRank = 0;
         currBuffPercent = 0;
         maxMergeCount = 0;
-        enemyCountA = 0;
+        pathFoundEnemyCount = 0;
 
         StopCoroutine("WairForCreateTower");
 
@@ -654,13 +654,13 @@ public class BuildManager : MonoBehaviour,IMsgReceiver, IMsgSender
 
     private void OnEnemyDeadOrReached(object[] paramList)
     {
-        if (enemyCountA > 0)
-            enemyCountA--;
+        if (pathFoundEnemyCount > 0)
+            pathFoundEnemyCount--;
     }
 
     private void OnCanReached(object[] paramList)
     {
-        enemyCountA++;
+        pathFoundEnemyCount++;
     }
 
     private void OnChangeTowerClick(object[] paramList)

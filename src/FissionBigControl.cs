@@ -18,7 +18,7 @@ public class FissionBigControl : EnemyControl
     {
         GameObject small1 = PoolManager.Instance.GetEnemy(EnemyType.FissionSmall, true);
         GameObject small2 = PoolManager.Instance.GetEnemy(EnemyType.FissionSmall, true);
-        int td = XmlOperation.GetEnemyValueData(EnemyType.FissionSmall, buffPercent);
+        int healthValue = XmlOperation.GetEnemyValueData(EnemyType.FissionSmall, buffPercent);
 
         small1.transform.parent = this.transform.parent;
         small1.transform.localPosition = this.transform.localPosition;
@@ -31,8 +31,8 @@ public class FissionBigControl : EnemyControl
         c1.SetPath(path, newPath, currPointIndex, currMoveDirection, isReached);
         c2.SetPath(path, newPath, currPointIndex, currMoveDirection, isReached);
 
-        c1.Reset(td, buffPercent, startPoint, endPoint, state);
-        c2.Reset(td, buffPercent, startPoint, endPoint, state);
+        c1.Reset(healthValue, buffPercent, startPoint, endPoint, state);
+        c2.Reset(healthValue, buffPercent, startPoint, endPoint, state);
 
         LevelManager.instance.enemyList.Add(small1);
         LevelManager.instance.enemyList.Add(small2);

@@ -110,8 +110,8 @@ public class GreenTowerControl : TowerControl
         dir.z = 0;
         float rotationZ = Vector3.Angle(dir, Vector3.right);
         dir = Vector3.Normalize(dir);
-        float palneV = Vector3.Dot(dir, Vector3.up);
-        if (palneV < 0)
+        float dot = Vector3.Dot(dir, Vector3.up);
+        if (dot < 0)
         {
             rotationZ = 360 - rotationZ; 
         }
@@ -158,10 +158,10 @@ public class GreenTowerControl : TowerControl
     }
     private void OnEnemyDeadOrReached(object[] paramList)
     {
-        GameObject mine = (GameObject)paramList[0];
-        if (enemys.Contains(mine))
+        GameObject enemy = (GameObject)paramList[0];
+        if (enemys.Contains(enemy))
         {
-            enemys.Remove(mine);
+            enemys.Remove(enemy);
             if (enemys.Count == 0)
             {
                 StopCoroutine("PlaySound");

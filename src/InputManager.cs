@@ -10,7 +10,7 @@ public class InputManager : MonoBehaviour, IPointerDownHandler, IMsgSender
     public static InputManager instace;
     public LayerMask lay;
 
-    private float escapeTimes;
+    private float timeSinceBuild;
 
     private void Awake()
     {
@@ -26,12 +26,12 @@ public class InputManager : MonoBehaviour, IPointerDownHandler, IMsgSender
         if (Input.GetKeyDown(KeyCode.Escape)) {
             QMsgDispatcher.SendGlobalMsg(this, MsgName.ClickEscape);
         }
-        escapeTimes += Time.deltaTime;
+        timeSinceBuild += Time.deltaTime;
     }
 
     public void OnPointerDown(PointerEventData eventData)
     {
-        if (Time.timeScale == 0 || escapeTimes <= 0.4f)
+        if (Time.timeScale == 0 || timeSinceBuild <= 0.4f)
         {
             return;
         }
@@ -53,7 +53,7 @@ public class InputManager : MonoBehaviour, IPointerDownHandler, IMsgSender
             if (mCell.enemyList.Count == 0 && mCell.tower == null)
             {
                 BuildManager.instance.ReScan(mCell);
-                escapeTimes = 0;
+                timeSinceBuild = 0;
             }
             else if (BuildManager.instance.currTowerType == TowerType.Bomb)
             {
@@ -64,7 +64,7 @@ public class InputManager : MonoBehaviour, IPointerDownHandler, IMsgSender
                 else if (mCell.enemyList.Count != 0){
                     BuildManager.instance.DestroyEnemyWithBomb(mCell);
                  }
-                escapeTimes = 0;
+                timeSinceBuild = 0;
             }else if (mCell.tower != null) {  
                 QMsgDispatcher.SendGlobalMsg(this, MsgName.DisplayTowerInfomation, mCell.tower);
             }

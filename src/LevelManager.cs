@@ -113,20 +113,20 @@ public class LevelManager : MonoBehaviour, IMsgSender,IMsgReceiver
         }
     }
 
-    private void UpdateIntervalX()
+    private void UpdateIntervalFrame()
     {
-        bool tunchingFrame = (X % interval == 0 && X != 0);
-        X = tunchingFrame ? 0 : X + 1;
+        bool intervalEnd = (intervalFrame % interval == 0 && intervalFrame != 0);
+        intervalFrame = intervalEnd ? 0 : intervalFrame + 1;
     }
     public bool GetFrame()
     {
-        return X == 0;
+        return intervalFrame == 0;
     }
-    private int X = 0;
+    private int intervalFrame = 0;
     // Update is called once per frame
     private void Update()
     {
-        UpdateIntervalX();
+        UpdateIntervalFrame();
         if (GetFrame() == true)
         {
         }
